@@ -9,6 +9,7 @@ namespace IWshRuntimeLibrary
     /// </summary>
     [global::System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [global::System.Runtime.InteropServices.GuidAttribute("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
+    [global::System.Runtime.InteropServices.InterfaceTypeAttribute(global::System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
     [global::System.Reflection.DefaultMemberAttribute("FullName")]
     [global::System.Runtime.InteropServices.ComImport()]
     public interface IWshShortcut
