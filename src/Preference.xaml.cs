@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using log4net;
@@ -23,6 +24,21 @@ namespace RemoteBatteryWatcher
             // Must run before any control is touched, since the constructor sets lblAuthorized
             // right after.
             InitializeComponent();
+
+            // 更新間隔の選択肢 (ID は INTERVAL と同じ秒)
+            cbmInterval.ItemsSource = new PreferenceInterval[] {
+                new PreferenceInterval { ID = 60, Name = RemoteBatteryWatcher.Properties.Resources.MINUTE_ONE },
+                new PreferenceInterval { ID = 180, Name = RemoteBatteryWatcher.Properties.Resources.MINUTE_THREE },
+                new PreferenceInterval { ID = 300, Name = RemoteBatteryWatcher.Properties.Resources.MINUTE_FIVE },
+                new PreferenceInterval { ID = 600, Name = RemoteBatteryWatcher.Properties.Resources.MINUTE_TEN },
+                new PreferenceInterval { ID = 1800, Name = RemoteBatteryWatcher.Properties.Resources.MINUTE_THIRTY },
+                new PreferenceInterval { ID = 3600, Name = RemoteBatteryWatcher.Properties.Resources.MINUTE_SIXTY } };
+            // ロー閾値の選択肢 (0 は警告しない)
+            List<PreferenceThreshold> thresholds = new List<PreferenceThreshold>();
+            thresholds.Add(new PreferenceThreshold { ID = 0, Name = RemoteBatteryWatcher.Properties.Resources.NoBaloon });
+            for (int level = 10; level <= 50; level += 10)
+                thresholds.Add(new PreferenceThreshold { ID = level, Name = level + "%" });
+            cbmBaloon.ItemsSource = thresholds;
 
             goauth = new GoogleOAuth();
             // The label shows only whether a token is on hand at open time; btnAuth_Click updates
