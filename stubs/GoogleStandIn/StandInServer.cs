@@ -3,6 +3,7 @@
 // settings with its own codes, tokens and stored data. Run: GoogleStandIn http://127.0.0.1:PORT/
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -75,7 +76,7 @@ namespace GoogleStandIn
 			}
 			else if (request.HttpMethod == "POST" && path == "/o/oauth2/token")
 			{
-				var form = HttpUtility.ParseQueryString(body);
+				NameValueCollection form = HttpUtility.ParseQueryString(body);
 				string grant = form["grant_type"];
 				// A code is good for one trade only.
 				if (grant == "authorization_code" && form["code"] != null && codes.Remove(form["code"]))

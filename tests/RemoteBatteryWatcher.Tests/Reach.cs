@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using RemoteBatteryWatcher;
 using RemoteBatteryWatcher.Properties;
 using Xunit;
 
