@@ -113,9 +113,7 @@ namespace RemoteBatteryWatcher
             // Example: interval 300 seconds gives a limit of 15 minutes; a report 16 minutes old
             // is expired.
             double passedTime = (DateTime.Now - dt).TotalMinutes;
-            // Integer division: intervals under 20 give a limit of 0 minutes, so any report older
-            // than now is expired.
-            return (passedTime > ((interval * 3) / 60)) ? true : false;
+            return (passedTime > ((interval * 3) / 60.0)) ? true : false;
         }
         /// <summary>
         /// 情報ファイルの内容が期限切れかチェック
@@ -448,17 +446,18 @@ namespace RemoteBatteryWatcher
             List<BatInfoWithKind> ret = new List<BatInfoWithKind>();
             try
             {
-                // If reading or parsing fails, bxsList keeps its empty list, so the loop below
-                // adds nothing.
-                bxsList = (List<BatteryXMLStructure2>)JsonConvert.DeserializeObject<List<BatteryXMLStructure2>>(googleOAuth.getAppstateData());
+                // Empty or "null" data deserializes to null, which keeps the empty list.
+                bxsList = (List<BatteryXMLStructure2>)JsonConvert.DeserializeObject<List<BatteryXMLStructure2>>(googleOAuth.getAppstateData()) ?? bxsList;
             }
             catch (Exception e)
             {
                 log.Error("getBatInfoGoogle: " + e.Message + " " + e.Source + " " + e.StackTrace);
+                // If reading or parsing fails, null tells both callers to skip, so a save does
+                // not overwrite the other devices' data.
+                return null;
             }
             BatInfoWithKind biwk = new BatInfoWithKind();
             biwk.infoKind = InfoKind.GOOGLE;
-            // Deserializing "null" or empty text yields null here, and then this loop throws.
             foreach (BatteryXMLStructure2 bxs in bxsList)
             {
                 if (bxs != null && bxs.devicename != null)

@@ -63,10 +63,11 @@ namespace RemoteBatteryWatcher
 					return false;
 				}
 				XmlSerializer xs = new XmlSerializer(typeof(string));
-				FileStream fs = new FileStream(getTokenFilePath(), FileMode.Create);
-				log.Info("Writing token file to " + fs.Name);
-				xs.Serialize(fs, refreshToken);
-				fs.Close();
+				using(FileStream fs = new FileStream(getTokenFilePath(), FileMode.Create))
+				{
+					log.Info("Writing token file to " + fs.Name);
+					xs.Serialize(fs, refreshToken);
+				}
 				return true;
 			}
 			catch(Exception ex)
@@ -93,18 +94,22 @@ namespace RemoteBatteryWatcher
 		}
 		
 		/// <summary>
-		/// app state に保存された data を返す。取得できなければ例外を投げる
+		/// app state に保存された data を返す。まだ何も保存されていなければ空文字、取得できなければ例外を投げる
 		/// </summary>
 		public string getAppstateData()
 		{
 			WebClient wc = makeAppstateClient();
-			string data = (string)JObject.Parse(wc.DownloadString(Settings.Default.GOOGLE_APPSTATE_URL))["data"];
-			wc.Dispose();
-			if(String.IsNullOrEmpty(data))
+			string data = null;
+			try
 			{
-				throw new InvalidDataException("App state holds no data.");
+				data = (string)JObject.Parse(wc.DownloadString(Settings.Default.GOOGLE_APPSTATE_URL))["data"];
 			}
-			return data;
+			catch(WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound)
+			{
+				// 404 は未保存の stateKey
+			}
+			wc.Dispose();
+			return data ?? "";
 		}
 		
 		/// <summary>

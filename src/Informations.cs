@@ -72,9 +72,7 @@ namespace RemoteBatteryWatcher
 			string st = @"..\icons\";
 			int code = bi.getBatteryLevelCode(di.BatteryLevel);
 			
-			// Multiplying the truncated minutes back loses the remainder, so a 90-second interval
-			// is checked here as 60.
-			if(bi.isExpired(di.LU_Raw, di.Interval * 60))
+			if(bi.isExpired(di.LU_Raw, bi.getInterval(di.DeviceName)))
 			{
 				st = st + @"expire\";
 			}

@@ -80,11 +80,12 @@ namespace RemoteBatteryWatcher {
 			if(null != this.batteryInfoXMLFilePath)
 			{
 				XmlSerializer xs = new XmlSerializer(typeof(RemoteBatteryWatcher.BatteryXMLStructure2));
+				FileStream fs = null;
 				try
 				{
 					// FileMode.Create truncates an existing file, so each write replaces the
 					// previous report.
-					FileStream fs = new FileStream(this.batteryInfoXMLFilePath + @"\" + this.batteryInfoXMLFileName, FileMode.Create);
+					fs = new FileStream(this.batteryInfoXMLFilePath + @"\" + this.batteryInfoXMLFileName, FileMode.Create);
 					log.Info("Writing XML file to " + fs.Name);
 					xs.Serialize(fs, this.xmlobj);
 					fs.Close();
@@ -94,6 +95,7 @@ namespace RemoteBatteryWatcher {
 				catch
 				{
 					// Any I/O or serialization failure is reported only as false.
+					if(fs != null) fs.Close();
 					return false;
 				}
 			}
@@ -127,7 +129,7 @@ namespace RemoteBatteryWatcher {
 					{
 						log.Error(String.Format("Exception : {0}", ex.Message));
 						// The same open file is retried as the older layout; if that also throws,
-						// the outer catch returns false.
+						// the outer catch closes it and returns false.
 						this.xmlobj = getOldStructData(fs);
 					}
 					fs.Close();
@@ -136,6 +138,7 @@ namespace RemoteBatteryWatcher {
 				catch(Exception ex)
 				{
 					log.Error(String.Format("Exception : {0}", ex.Message));
+					if(fs != null) fs.Close();
 					return false;
 				}
 			}

@@ -49,6 +49,11 @@ namespace RemoteBatteryWatcher.Tests
 			Assert.Equal(75, reader.xmlobj.batteryLevel);
 			Assert.Equal(1, reader.xmlobj.batteryPlugged);
 			Assert.Equal(60, reader.xmlobj.interval);
+
+			// A file in neither layout fails, and is closed again for the next write.
+			File.WriteAllText(Path.Combine(dir, "battery.xml"), "battery 75%");
+			Assert.False(reader.readXML());
+			Assert.True(reader.writeXML());
 		}
 
 		[Fact]

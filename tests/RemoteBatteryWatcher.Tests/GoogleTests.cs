@@ -99,13 +99,19 @@ namespace RemoteBatteryWatcher.Tests
 			Assert.Equal(new[] { "phone", "thispc" }, bi.getDeviceNameList());
 			Assert.Equal(30, bi.getLevel("phone"));
 			Assert.Equal(55, bi.getLevel("thispc"));
+
+			// A store this version cannot read is left as it is, not replaced by this PC's report.
+			string unreadable = JsonConvert.SerializeObject(report("phone", 30, DateTime.Now));
+			oauth.putAppstateData(unreadable);
+			Assert.Empty(saveOwnReportAndRead().getDeviceNameList());
+			Assert.Equal(unreadable, oauth.getAppstateData());
 		}
 
 		[Fact]
 		public void firstGoogleSaveStartsTheSharedList()
 		{
 			Assert.True(new GoogleOAuth().createToken(codeFromAuthPage()));
-			Assert.Throws<WebException>(() => new GoogleOAuth().getAppstateData());
+			Assert.Equal("", new GoogleOAuth().getAppstateData());
 
 			Assert.Equal(new[] { "thispc" }, saveOwnReportAndRead().getDeviceNameList());
 		}
