@@ -91,7 +91,7 @@ namespace RemoteBatteryWatcher
                 {
                     if (info.batteryXMLStructure.devicename == dn)
                     {
-                        biwk = (BatInfoWithKind)info;
+                        biwk = info;
                         break;
                     }
                 }
@@ -176,11 +176,10 @@ namespace RemoteBatteryWatcher
         private bool isWatchingFromSettings(string dn)
         {
             bool ret = false;
-            List<string> watchingList = new List<string>();
             string wl = Properties.Settings.Default.WATCHING_LIST;
             // A missing or empty WATCHING_LIST deserializes to null and leaves every device
             // unwatched.
-            watchingList = (List<string>)JsonConvert.DeserializeObject<List<string>>(wl);
+            List<string> watchingList = JsonConvert.DeserializeObject<List<string>>(wl);
             if (watchingList != null)
             {
                 foreach (string watchDevice in watchingList)
@@ -239,8 +238,7 @@ namespace RemoteBatteryWatcher
             else
             {
                 // Unknown devices get a date far in the past, so isExpired reports them as stale.
-                DateTime dt = new DateTime(1900, 1, 1);
-                return dt;
+                return new DateTime(1900, 1, 1);
             }
         }
         /// <summary>
@@ -316,15 +314,14 @@ namespace RemoteBatteryWatcher
         private void setBatteryInformations(InfoKind ik)
         {
             log.Debug("start : " + ik);
-            BatInfoWithKind biwk = new BatInfoWithKind();
+            BatInfoWithKind biwk;
             switch (ik)
             {
                 case InfoKind.GOOGLE:
                     //
                     // Google共有モードの場合は初期化して全て取得する
                     //
-                    List<BatInfoWithKind> biwkList = new List<BatInfoWithKind>();
-                    biwkList = getBatInfoGoogle();
+                    List<BatInfoWithKind> biwkList = getBatInfoGoogle();
                     if (biwkList != null)
                     {
                         try
@@ -447,7 +444,7 @@ namespace RemoteBatteryWatcher
             try
             {
                 // Empty or "null" data deserializes to null, which keeps the empty list.
-                bxsList = (List<BatteryXMLStructure2>)JsonConvert.DeserializeObject<List<BatteryXMLStructure2>>(googleOAuth.getAppstateData()) ?? bxsList;
+                bxsList = JsonConvert.DeserializeObject<List<BatteryXMLStructure2>>(googleOAuth.getAppstateData()) ?? bxsList;
             }
             catch (Exception e)
             {
@@ -514,8 +511,7 @@ namespace RemoteBatteryWatcher
                 case InfoKind.GOOGLE:
                     // A new GoogleOAuth is made here, replacing the one made in the constructor.
                     googleOAuth = new GoogleOAuth();
-                    List<BatInfoWithKind> biwkList = new List<BatInfoWithKind>();
-                    biwkList = this.getBatInfoGoogle();
+                    List<BatInfoWithKind> biwkList = this.getBatInfoGoogle();
                     if (biwkList != null)
                     {
                         //

@@ -156,10 +156,9 @@ namespace RemoteBatteryWatcher {
 			// Rewinding is required because the failed deserialize has already read from the
 			// stream.
 			fs.Seek(0, SeekOrigin.Begin);
-			BatteryXMLStructure oxs = new BatteryXMLStructure();
 			BatteryXMLStructure2 nxs = new BatteryXMLStructure2();
 			XmlSerializer xso = new XmlSerializer(typeof(RemoteBatteryWatcher.BatteryXMLStructure));
-			oxs = (BatteryXMLStructure)xso.Deserialize(fs);
+			BatteryXMLStructure oxs = (BatteryXMLStructure)xso.Deserialize(fs);
 			convertOldToNew(oxs, ref nxs);
 			
 			return nxs;
